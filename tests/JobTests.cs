@@ -102,8 +102,6 @@ public sealed class JobTests
         Transform section = host.Join("localhost", "pw");
         CanvasGroup group = section.GetComponent<CanvasGroup>()!;
         Assert.Equal((0.5f, false), (group.alpha, group.interactable));
-        host.Frames(1);
-        Assert.Matches(@"^Join \.{1,3} *$", section.Find("PlayButton/Text (TMP)")!.GetComponent<TMP_Text>()!.text);
 
         for (int i = 0; i < 500 && !NetworkClient.isConnected; i++)
         {

@@ -13,7 +13,6 @@ namespace BepInEx.Configuration
 
         public ConfigFile(string path)
         {
-            ConfigFilePath = path;
             if (!File.Exists(path))
             {
                 return;
@@ -34,8 +33,6 @@ namespace BepInEx.Configuration
                 }
             }
         }
-
-        public string ConfigFilePath { get; }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(section, key, defaultValue, new ConfigDescription(description));
