@@ -58,7 +58,7 @@ public static class NetworkMinder
     {
         var transport = NetworkManager.singleton!.GetComponent<KcpTransport>()!;
         Transport.active = transport;
-        transport.client = new KcpClient(address);
+        transport.client = new KcpClient();
         NetworkClient.isConnected = true;
         Console.WriteLine($"[Game] Connected to {address} over KCP.");
 

@@ -108,13 +108,7 @@ namespace kcp2k
     /// <summary>The client's connection to a server.</summary>
     public sealed class KcpClient
     {
-        public readonly string address;
         public readonly KcpPeer peer = new();
-
-        public KcpClient(string address)
-        {
-            this.address = address;
-        }
     }
 
     /// <summary>One end of a connection.</summary>
