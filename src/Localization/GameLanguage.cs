@@ -74,7 +74,7 @@ internal static class GameLanguage
     {
         foreach (MemberInfo member in members)
         {
-            Type? type = member is PropertyInfo pp ? pp.PropertyType : (member as FieldInfo)?.FieldType;
+            Type? type = member is PropertyInfo property ? property.PropertyType : (member as FieldInfo)?.FieldType;
             if (type == null || (type != typeof(string) && !type.IsEnum)) continue;
 
             string name = member.Name.ToLowerInvariant();

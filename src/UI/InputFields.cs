@@ -25,7 +25,7 @@ internal static class InputFields
         field.lineType = TMP_InputField.LineType.SingleLine;
         field.contentType = type;
         field.characterLimit = characterLimit;
-        field.onSubmit.AddListener(DelegateSupport.ConvertDelegate<UnityAction<string>>((Delegate)onSubmit));
+        field.onSubmit.AddListener(DelegateSupport.ConvertDelegate<UnityAction<string>>(onSubmit));
         field.ForceLabelUpdate();
     }
 
