@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using BepInEx.Logging;
 using RenteVik.DirectConnect.Common;
 
 namespace RenteVik.DirectConnect.Localization;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
-using BepInEx.Logging;
 using UnityEngine;
 
 namespace RenteVik.DirectConnect.Networking;

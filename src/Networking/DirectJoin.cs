@@ -1,6 +1,4 @@
 using System;
-using BepInEx.Logging;
-using RenteVik.DirectConnect.Common;
 
 namespace RenteVik.DirectConnect.Networking;
 

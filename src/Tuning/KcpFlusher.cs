@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Reflection;
-using Il2CppInterop.Runtime;
 using RenteVik.DirectConnect.Common;
 using HarmonyLib;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using BepInEx.Logging;
 using RenteVik.DirectConnect.Common;
 using UnityEngine;
 

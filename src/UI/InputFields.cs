@@ -1,7 +1,6 @@
 using System;
 using Il2CppInterop.Runtime;
 using TMPro;
-using UnityEngine;
 using UnityEngine.Events;
 
 namespace RenteVik.DirectConnect.UI;

@@ -1,4 +1,3 @@
-using RenteVik.DirectConnect.Common;
 using RenteVik.DirectConnect.Localization;
 using RenteVik.DirectConnect.Networking;
 using Il2CppInterop.Runtime;
